@@ -124,8 +124,6 @@ namespace TorroRia
             ConnectionInfo lConnectionInfo = new ConnectionInfo(Servidor, Porta, Usuario, new PasswordAuthenticationMethod(Usuario, Senha));
             lConnectionInfo.KeyExchangeAlgorithms.Remove("curve25519-sha256");
             lConnectionInfo.KeyExchangeAlgorithms.Remove("curve25519-sha256@libssh.org");
-            String lOrigem = pOrigem;
-            String lDestino = pDestino;
 
             using (var lSFTPClient = new SftpClient(lConnectionInfo))
             {
@@ -135,8 +133,8 @@ namespace TorroRia
                     lSFTPClient.Connect();
                     lFileLog.WriteLine(String.Format("{0} => Conexão estabelecida com sucesso!", DateTime.Now));
                     lSFTPClient.ChangeDirectory(pDiretorio);
-                    lSFTPClient.RenameFile(lOrigem, lDestino);
-                    lFileLog.WriteLine(String.Format("{0} => Arquivo renomeado com sucesso : {1} => {2}", DateTime.Now, lOrigem, lDestino));
+                    lSFTPClient.RenameFile(pOrigem, pDestino);
+                    lFileLog.WriteLine(String.Format("{0} => Arquivo renomeado com sucesso : {1} => {2}", DateTime.Now, pOrigem, pDestino));
                     lSFTPClient.Disconnect();
                     lFileLog.WriteLine(String.Format("{0} => Conexão encerrada.", DateTime.Now));
                     lFileLog.Close();
