@@ -153,10 +153,10 @@ namespace TorroRia
             }
         }
 
-        public int ListaArquivos(string pDestino, string pPrefixo, string pOrigem, string pArquivoErrorLog)
+        public int ListaArquivos(string pDiretorio, string pPrefixo, string pDestino, string pArquivoErrorLog)
         {
             StreamWriter lFileLog = new StreamWriter(pArquivoErrorLog);
-            lFileLog.WriteLine(String.Format("{0} => Argumentos : {1}:{2} - {3} - {4} - {5} - {6} - {7}", DateTime.Now, Servidor, Porta, Usuario, "****",  pDestino, pPrefixo, pOrigem));
+            lFileLog.WriteLine(String.Format("{0} => Argumentos : {1}:{2} - {3} - {4} - {5} - {6} - {7}", DateTime.Now, Servidor, Porta, Usuario, "****",  pDiretorio, pPrefixo, pDestino));
             // Setup Credentials and Server Information
 
             ConnectionInfo lConnectionInfo = new ConnectionInfo(Servidor, Porta, Usuario, new PasswordAuthenticationMethod(Usuario, Senha));
@@ -170,9 +170,9 @@ namespace TorroRia
                     lSFTPClient.ConnectionInfo.Timeout = TimeSpan.FromMinutes(1);
                     lSFTPClient.Connect();
                     lFileLog.WriteLine(String.Format("{0} => Conexão estabelecida com sucesso!", DateTime.Now));
-                    var lWriter = new StreamWriter(pOrigem + "listaarquivos.txt");
+                    var lWriter = new StreamWriter(pDestino + "listaarquivos.txt");
 
-                    IEnumerable<ISftpFile> files = lSFTPClient.ListDirectory(pDestino).Where(f => f.Name.StartsWith(pPrefixo) && !f.IsDirectory);
+                    IEnumerable<ISftpFile> files = lSFTPClient.ListDirectory(pDiretorio).Where(f => f.Name.StartsWith(pPrefixo) && !f.IsDirectory);
                     foreach (var file in files)
                     {
                         lWriter.WriteLine(file.Name);
